@@ -171,7 +171,7 @@ namespace ZalvoTo.Libreria
                 if (System.Windows.Forms.Application.UseWaitCursor != value)
                 {
                     System.Windows.Forms.Application.UseWaitCursor = value;
-                    Form form = Form.ActiveForm;
+                    System.Windows.Forms.Form form = Form.ActiveForm;
                     if (form != null)
                     {
                         // form.Handle may only be used on the form's own thread. From another
@@ -191,9 +191,9 @@ namespace ZalvoTo.Libreria
             }
         }
 
-        public delegate void InvokeDelegate(Form form);
+        public delegate void InvokeDelegate(System.Windows.Forms.Form form);
 
-        private static void InvokeSendMessage(Form form)
+        private static void InvokeSendMessage(System.Windows.Forms.Form form)
         {
             SendMessage(form.Handle, 0x0020, form.Handle, (IntPtr)1);
         }

@@ -35,7 +35,7 @@ namespace ZalvoTo.Libreria
 		/// <param name="ListItems">Items of the list</param>
 		/// <param name="initialIndex">Index initially selected in the list</param>
 		/// <returns>The dialog result</returns>
-		public static System.Windows.Forms.DialogResult ShowDialog(String Message, String Title = "", Buttons buttons = Buttons.Ok, Icon icon = Icon.Information, String[] ListItems = null, int initialIndex = -1, Boolean ShowInTaskBar = false)
+		public static System.Windows.Forms.DialogResult ShowDialog(string Message, string Title = "", Buttons buttons = Buttons.Ok, Icon icon = Icon.Information, string[] ListItems = null, int initialIndex = -1, Boolean ShowInTaskBar = false)
 		{
 			// The form and its result fields are static and shared, so only one of these dialogs
 			// can be open at a time. Controls are cleared on every call because the same Form
@@ -231,7 +231,7 @@ namespace ZalvoTo.Libreria
 			return buttons;
 		}
 
-		private static System.Windows.Forms.ComboBox CreateCntrl(String[] ListItems, int initialIndex)
+		private static System.Windows.Forms.ComboBox CreateCntrl(string[] ListItems, int initialIndex)
 		{
 			System.Windows.Forms.ComboBox CmbBox = new System.Windows.Forms.ComboBox();
 
@@ -241,8 +241,8 @@ namespace ZalvoTo.Libreria
 			CmbBox.Name = "comboBox";
 			if (ListItems != null)
 			{
-				String temp;
-				foreach (String str in ListItems)
+				string temp;
+				foreach (string str in ListItems)
 				{
 					temp = str;
 					CmbBox.Items.Add(temp);
@@ -289,9 +289,9 @@ namespace ZalvoTo.Libreria
         /// <summary>
         /// Returns the resource text
         /// </summary>
-        private static String LoadCaption(CAPTION caption, String defaultText)
+        private static string LoadCaption(CAPTION caption, string defaultText)
         {
-			String res = defaultText;
+			string res = defaultText;
 	
 			// user32 is always loaded in a Windows Forms process, so GetModuleHandle does not need
 			// to load it.

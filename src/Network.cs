@@ -71,7 +71,7 @@ namespace ZalvoTo.Libreria
 
             string ssid = string.Empty;
 
-            Process p = new Process();
+            System.Diagnostics.Process p = new System.Diagnostics.Process();
             {
                 p.StartInfo.FileName = "netsh.exe";
                 p.StartInfo.Arguments = "wlan show interfaces";

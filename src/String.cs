@@ -422,7 +422,7 @@ namespace ZalvoTo.Libreria
         public static string Reverse(string value)
         {
             var charArray = value.ToCharArray();
-            Array.Reverse(charArray);
+            System.Array.Reverse(charArray);
             return new string(charArray);
         }
 
