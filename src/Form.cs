@@ -83,6 +83,7 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public Form()
         {
+            InitializeComponent();
             _location_enabled = false;
             _size_enabled = false;
             _notify_icon_enabled = false;

@@ -265,6 +265,9 @@ namespace ZalvoTo.Libreria
 
             // Udp device identification:
             public static string DEVICE_PREFIX = "";
+
+            // Udp destination address (broadcast unless pointed elsewhere):
+            public static IPAddress DESTINATION = IPAddress.Broadcast;
             private static string _device = "";
             public static string Device
             {
@@ -361,7 +364,7 @@ namespace ZalvoTo.Libreria
                 Debug.WriteLine("Send(): " + message);
                 byte[] data = Encoding.UTF8.GetBytes(message);
 
-                IPEndPoint endPoint = new IPEndPoint(IPAddress.Broadcast, PORT);
+                IPEndPoint endPoint = new IPEndPoint(DESTINATION, PORT);
 
                 isok = (Client.Send(data, data.Length, endPoint) > 0);
 
@@ -622,7 +625,7 @@ namespace ZalvoTo.Libreria
                 if (GatewayIP == "") { return; }
                 _hosts = new List<Host>();
 
-                _counter = 253;
+                _counter = 254;
                 string[] parts = GatewayIP.Split('.');
                 for (int i = 2; i <= 255; i++)
                 {

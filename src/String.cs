@@ -251,16 +251,25 @@ namespace ZalvoTo.Libreria
         private static string Gzip(string value, CompressionMode mode)
         {
             string ret = "";
-            // Input is turned into raw UTF-16 bytes, and the value returned below is built from
-            // those same input bytes, not from the stream.
-            var bytes = ToBytes(value);
+            // Compress gzips the raw UTF-16 bytes of the input and returns them in Base64;
+            // Decompress takes that Base64 back to the bytes and ungzips them into the string.
+            var bytes = (mode == CompressionMode.Compress) ? ToBytes(value) : System.Convert.FromBase64String(value);
             var ms = new MemoryStream();
-            var gzip = new GZipStream(ms, mode);
-            gzip.Write(bytes, 0, bytes.Length);
-            gzip.Close();
-            ret = Convert.ToString(bytes);
+            if (mode == CompressionMode.Compress)
+            {
+                var gzip = new GZipStream(ms, mode);
+                gzip.Write(bytes, 0, bytes.Length);
+                gzip.Close();
+                ret = System.Convert.ToBase64String(ms.ToArray());
+            }
+            else
+            {
+                var gzip = new GZipStream(new MemoryStream(bytes), mode);
+                gzip.CopyTo(ms);
+                gzip.Close();
+                ret = Convert.ToString(ms.ToArray());
+            }
             ms.Close();
-            gzip.Dispose();
             ms.Dispose();
             return ret;
         }
