@@ -423,6 +423,7 @@ namespace ZalvoTo.Libreria
 
                             // Add to names, and its value to filename.
                             returnDictionary.Add(descriptionName, name);
+                            filenames.Add(name);
                         }
                     }
                 }

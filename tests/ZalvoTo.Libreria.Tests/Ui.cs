@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -30,7 +31,7 @@ namespace ZalvoTo.Libreria.Tests
             using (var done = new ManualResetEventSlim())
             {
                 Work.Add(() => { try { body(); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
-                Assert.True(done.Wait(120000), "the UI thread did not finish");
+                Assert.True(done.Wait(60000), "the UI thread did not finish");
             }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
@@ -51,6 +52,14 @@ namespace ZalvoTo.Libreria.Tests
                 act(shown);
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// A key pressed in the control, through its own KeyDown event.
+        /// </summary>
+        public static void Press(Control control, Keys key)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new KeyEventArgs(key) });
         }
 
         public static T Find<T>(Control parent, Func<T, bool> match = null) where T : Control
