@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -10,29 +9,18 @@ using Xunit;
 namespace ZalvoTo.Libreria.Tests
 {
     /// <summary>
-    /// Runs the WinForms tests on one thread of their own, as a program's UI thread, and closes the
-    /// dialogs they open.
+    /// Runs each WinForms test on a UI thread of its own, as a program's, and closes the dialogs it opens.
     /// </summary>
     internal static class Ui
     {
-        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
-
-        static Ui()
-        {
-            var thread = new Thread(() => { foreach (Action action in Work.GetConsumingEnumerable()) action(); });
-            thread.IsBackground = true;
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-        }
-
         public static void Run(Action body)
         {
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                Work.Add(() => { try { body(); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
-                Assert.True(done.Wait(60000), "the UI thread did not finish");
-            }
+            var thread = new Thread(() => { try { body(); } catch (Exception ex) { error = ex; } });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(60000), "the UI thread did not finish");
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
