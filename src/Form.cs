@@ -435,11 +435,15 @@ namespace ZalvoTo.Libreria
             {
                 string code = Language.Code;
                 int i = Dictionary.GetIndexByKey(_lstLanguages, code);
-                // A stored code that is not in the list falls back to Language.INI.CODE.
+                // A stored code that is not in the list falls back to Language.INI.CODE, which is
+                // stored too: the combo may show it already and raise no change.
                 if (i > -1)
                     _lstLanguages.SelectedValue = code;
                 else
+                {
+                    Language.Code = Language.INI.CODE;
                     _lstLanguages.SelectedValue = Language.INI.CODE;
+                }
             }
             else
             {

@@ -1,8 +1,13 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("ZalvoTo.Libreria.Tests.LastOrderer", "ZalvoTo.Libreria.Tests")]
 
 namespace ZalvoTo.Libreria.Tests
 {
@@ -76,22 +81,6 @@ namespace ZalvoTo.Libreria.Tests
         }
 
         [Fact]
-        public void ExitClosesTheOpenFormsAndEndsTheLoop()
-        {
-            Ui.Run(() =>
-            {
-                var main = new System.Windows.Forms.Form();
-                var other = new System.Windows.Forms.Form();
-                var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => { timer.Stop(); other.Show(); Application.Exit(); };
-                main.Shown += (s, e) => timer.Start();
-                System.Windows.Forms.Application.Run(main);
-                Assert.True(main.IsDisposed);
-                Assert.False(other.Visible);
-            });
-        }
-
-        [Fact]
         public void RunAsAdminTellsWhetherTheUserIsAnAdministrator()
         {
             Assert.Equal(System.Environment.UserName == "root", Application.RunAsAdmin());
@@ -144,6 +133,38 @@ namespace ZalvoTo.Libreria.Tests
             });
             Assert.Equal("MessageBoxForm|", shown);
             Assert.Contains("|guasto 42 [", File.ReadAllText(log));
+        }
+    }
+
+    /// <summary>
+    /// Application.Exit closes every open form of the program, the dialogs' shared ones too, so
+    /// this test runs after all the others (see LastOrderer).
+    /// </summary>
+    [Collection("Last")]
+    public class ApplicationExitTests
+    {
+        [Fact]
+        public void ExitClosesTheOpenFormsAndEndsTheLoop()
+        {
+            Ui.Run(() =>
+            {
+                var main = new System.Windows.Forms.Form();
+                var other = new System.Windows.Forms.Form();
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) => { timer.Stop(); other.Show(); Application.Exit(); };
+                main.Shown += (s, e) => timer.Start();
+                System.Windows.Forms.Application.Run(main);
+                Assert.True(main.IsDisposed);
+                Assert.False(other.Visible);
+            });
+        }
+    }
+
+    public class LastOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName == "Last" ? 1 : 0);
         }
     }
 }

@@ -157,11 +157,14 @@ namespace ZalvoTo.Libreria.Tests
                     Assert.Equal("it", Language.Code);
                     Assert.True(f.Languages.Enabled);
                 }
+                // A stored code with no file falls back to English.
                 Ini.Set("code", "zz", "LANGUAGE");
                 using (var f = new TestForm("LANG") { WithCombo = true })
                 {
                     f.Show();
                     Assert.Equal("en", Dictionary.GetSelectedKey(f.Languages));
+                    Assert.Equal("en", Language.Code);
+                    Assert.Equal("Hello|Got 1 of 2", f.Greeting.Text);
                 }
                 Language.Code = "it";
                 using (var f = new TestForm("LANG") { WithLanguage = true })

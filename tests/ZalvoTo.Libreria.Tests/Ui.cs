@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -9,18 +10,30 @@ using Xunit;
 namespace ZalvoTo.Libreria.Tests
 {
     /// <summary>
-    /// Runs each WinForms test on a UI thread of its own, as a program's, and closes the dialogs it opens.
+    /// Runs the WinForms tests on a UI thread, as a program's, and closes the dialogs they open.
     /// </summary>
     internal static class Ui
     {
-        public static void Run(Action body)
+        // Mono posts the WinForms synchronization context's work to the thread that first made one,
+        // so every UI test runs on this one thread.
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+
+        static Ui()
         {
-            Exception error = null;
-            var thread = new Thread(() => { try { body(); } catch (Exception ex) { error = ex; } });
+            var thread = new Thread(() => { foreach (Action action in Work.GetConsumingEnumerable()) action(); });
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert.True(thread.Join(60000), "the UI thread did not finish");
+        }
+
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Work.Add(() => { try { body(); } catch (Exception ex) { error = ex; } finally { done.Set(); } });
+                Assert.True(done.Wait(60000), "the UI thread did not finish");
+            }
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
