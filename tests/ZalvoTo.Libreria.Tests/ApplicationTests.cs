@@ -143,19 +143,24 @@ namespace ZalvoTo.Libreria.Tests
     [Collection("Last")]
     public class ApplicationExitTests
     {
+        private class Leaving : Form
+        {
+            public void Quit() { Exit(); }
+        }
+
         [Fact]
         public void ExitClosesTheOpenFormsAndEndsTheLoop()
         {
             Ui.Run(() =>
             {
-                var main = new System.Windows.Forms.Form();
+                var main = new Leaving();
                 var other = new System.Windows.Forms.Form();
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => { timer.Stop(); other.Show(); Application.Exit(); };
+                timer.Tick += (s, e) => { timer.Stop(); other.Show(); main.Quit(); };
                 main.Shown += (s, e) => timer.Start();
                 System.Windows.Forms.Application.Run(main);
                 Assert.True(main.IsDisposed);
-                Assert.False(other.Visible);
+                Assert.True(other.IsDisposed);
             });
         }
     }

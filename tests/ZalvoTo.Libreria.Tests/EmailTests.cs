@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -6,6 +7,60 @@ namespace ZalvoTo.Libreria.Tests
 {
     public class EmailTests
     {
+        [Fact]
+        public void SendReachesTheServer()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "allegato.txt");
+            File.WriteAllText(file, "contenuto");
+            using (var server = new MailServer())
+            {
+                var email = new Email { Host = "127.0.0.1" };
+                email.From = "da@test.local";
+                email.To = "a@test.local;b@test.local";
+                email.Cc = "c@test.local";
+                email.Bcc = "nascosto@test.local";
+                email.Subject = "Prova";
+                email.IsHtml = true;
+                email.Body = "Riga uno";
+                Assert.Equal("Riga uno<br />Riga due", email.AppendToBody(System.Environment.NewLine + "Riga due"));
+                email.Encoding = Encoding.UTF8;
+                email.AddFile(file);
+                email.AddFile(new MemoryStream(Encoding.ASCII.GetBytes("dati")), "flusso.bin");
+                Assert.True(email.Send(), email.ErrorMessage);
+                Assert.Equal("", email.ErrorMessage);
+                string received = server.Received();
+                Assert.Contains("From: da@test.local\nTo: a@test.local, b@test.local\nCc: c@test.local\nSubject: Prova\n", received);
+                Assert.DoesNotContain("nascosto", received);
+                Assert.Contains("content-type: text/html; charset=utf-8", received);
+                byte[] body = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("Riga uno<br />Riga due")).ToArray();
+                Assert.Contains(System.Convert.ToBase64String(body), received);
+                Assert.Contains("allegato.txt", received);
+                Assert.Contains("flusso.bin", received);
+            }
+        }
+
+        [Fact]
+        public void SendReportsAFailure()
+        {
+            var email = new Email { Host = "127.0.0.1", Username = "" };
+            email.From = "da@test.local";
+            email.To = "a@test.local";
+            Assert.False(email.Send());
+            Assert.NotEqual("", email.ErrorMessage);
+        }
+
+        [Fact]
+        public void AddressListsReplaceAndClear()
+        {
+            var email = new Email();
+            email.To = "a@test.local;;b@test.local";
+            Assert.Equal("a@test.local; b@test.local", email.To);
+            email.To = null;
+            Assert.Equal("", email.To);
+            Assert.Throws<System.FormatException>(() => email.Cc = "c@test.local;non valido");
+            Assert.Equal("c@test.local", email.Cc);
+        }
+
         [Fact]
         public void LoadXmlFillsTheMessageFromTheFile()
         {
@@ -23,6 +78,13 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("Corpo", email.Body);
             Assert.True(email.IsHtml);
             Assert.Equal(Encoding.Unicode, email.Encoding);
+
+            File.WriteAllText(file, "<email><encoding>ebcdic</encoding></email>");
+            email = new Email();
+            email.LoadXml(file);
+            Assert.Equal("127.0.0.1", email.Host);
+            Assert.False(email.IsHtml);
+            Assert.Null(email.Encoding);
         }
     }
 }

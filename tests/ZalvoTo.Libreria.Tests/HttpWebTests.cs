@@ -1,7 +1,5 @@
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -111,10 +109,17 @@ namespace ZalvoTo.Libreria.Tests
         [Fact]
         public void InternetConnectionStateFollowsTheInterfaces()
         {
-            bool up = NetworkInterface.GetAllNetworkInterfaces().Any(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback
-                && System.IO.File.Exists("/sys/class/net/" + n.Name + "/flags")
-                && (System.Convert.ToInt32(File.ReadAllText("/sys/class/net/" + n.Name + "/flags").Trim(), 16) & 1) == 1);
-            Assert.Equal(up, HttpWeb.IsInternetConnected());
+            Assert.False(HttpWeb.IsInternetConnected());
+            Link.Up();
+            try
+            {
+                Assert.True(HttpWeb.IsInternetConnected());
+            }
+            finally
+            {
+                Link.Down();
+            }
+            Assert.False(HttpWeb.IsInternetConnected());
         }
     }
 }

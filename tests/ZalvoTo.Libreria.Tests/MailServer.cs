@@ -1,0 +1,53 @@
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace ZalvoTo.Libreria.Tests
+{
+    /// <summary>
+    /// An SMTP server on 127.0.0.1:25 (Debian's python3-aiosmtpd), which prints what it receives.
+    /// </summary>
+    public sealed class MailServer : System.IDisposable
+    {
+        private readonly System.Diagnostics.Process _server;
+        private readonly StringBuilder _received = new StringBuilder();
+
+        public MailServer()
+        {
+            var start = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:25")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            _server = System.Diagnostics.Process.Start(start);
+            _server.OutputDataReceived += (s, e) => { lock (_received) _received.AppendLine(e.Data); };
+            _server.BeginOutputReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", 25)) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+        }
+
+        /// <summary>
+        /// What the server printed, once it has printed the end of a message.
+        /// </summary>
+        public string Received()
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                lock (_received)
+                    if (_received.ToString().Contains("END MESSAGE")) return _received.ToString();
+                Thread.Sleep(100);
+            }
+            lock (_received) return _received.ToString();
+        }
+
+        public void Dispose()
+        {
+            _server.Kill();
+            _server.WaitForExit();
+        }
+    }
+}
