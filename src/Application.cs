@@ -206,7 +206,7 @@ namespace ZalvoTo.Libreria
             {
                 if (System.Windows.Forms.Application.OpenForms.Count > 0)
                 {
-                    for (int i = 0; i < System.Windows.Forms.Application.OpenForms.Count; i++)
+                    for (int i = System.Windows.Forms.Application.OpenForms.Count - 1; i >= 0; i--)
                         System.Windows.Forms.Application.OpenForms[i].Close();
                 }
                 System.Windows.Forms.Application.ExitThread();

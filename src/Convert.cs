@@ -45,10 +45,13 @@ namespace ZalvoTo.Libreria
             bool result = false;
             try
             {
-                // Strings go through ToInt first. So "1" and "5" give true and "0" gives false,
-                // while "true" gives false because it fails integer conversion.
+                // "true" and "false" in any case read as booleans; other strings go through ToInt,
+                // so "1" and "5" give true and "0" gives false.
                 if (value is string)
-                    result = System.Convert.ToBoolean(ToInt(value));
+                {
+                    if (!bool.TryParse((string)value, out result))
+                        result = System.Convert.ToBoolean(ToInt(value));
+                }
                 else
                     result = System.Convert.ToBoolean(value);
             }

@@ -10,14 +10,11 @@ namespace ZalvoTo.Libreria
     [CLSCompliant(true)]
     public static class Culture
     {
-        /// <summary>
-        /// Taken from CurrentUICulture, the display-language culture, not from CurrentCulture.
-        /// </summary>
         public static string DecimalSeparator
         {
             get
             {
-                return System.Globalization.CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
+                return System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             }
         }
 

@@ -71,7 +71,7 @@ namespace ZalvoTo.Libreria
         public static string ToRFC822(System.DateTime value)
         { // "Fri, 03 May 2013 13:35:55 -0400"
             // "zzz" yields "+02:00", and removing the colon gives "+0200".
-            return value.ToString("ddd, dd MMM yyyy HH:mm:ss") + " " + value.ToString("zzz").Replace(":", "");
+            return ToString("ddd, dd MMM yyyy HH:mm:ss", value) + " " + value.ToString("zzz").Replace(":", "");
         }
 
         public static System.DateTime RoundToSecond(System.DateTime value)

@@ -107,11 +107,11 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public static string Get(string key, string defaultValue, string section, string filepath)
         {
-            // An empty path means the default file, Folder + "\" + File. Both static fields are
+            // An empty path means the default file, Folder + IO.SEPARATOR + File. Both static fields are
             // set once, when the type is first used, and can be reassigned later.
             if (filepath == "")
             {
-                filepath = Folder + "\\" + File;
+                filepath = Folder + IO.SEPARATOR + File;
             }
 
             // Values longer than the buffer allows are cut off by GetPrivateProfileString. The
@@ -184,7 +184,7 @@ namespace ZalvoTo.Libreria
 
             if (filepath == "")
             {
-                filepath = Folder + "\\" + File;
+                filepath = Folder + IO.SEPARATOR + File;
             }
 
             string folder = IO.GetFolder(filepath);

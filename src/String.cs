@@ -231,7 +231,7 @@ namespace ZalvoTo.Libreria
 
                 if (ch > 127)
                 {
-                    sb.Append("\\\\u" + ((int)ch).ToString("x4"));
+                    sb.Append("\\u" + ((int)ch).ToString("x4"));
                 }
                 else
                 {
@@ -332,10 +332,10 @@ namespace ZalvoTo.Libreria
         public static string UrlEncode(string value)
         {
             string ret = "";
-            // Unreserved characters are passed through; everything else, space included, goes to
-            // EncodeEvaluator.
+            // Unreserved characters are passed through; every run of the others, space included,
+            // goes to EncodeEvaluator.
             string pchars = string.Format("0-9a-zA-Z{0}", Regex.Escape("-_.!~*'()"));
-            ret = Regex.Replace(value, string.Format(@"[^{0}]", pchars), EncodeEvaluator);
+            ret = Regex.Replace(value, string.Format(@"[^{0}]+", pchars), EncodeEvaluator);
             return ret;
         }
 
@@ -349,15 +349,18 @@ namespace ZalvoTo.Libreria
             string ret = "";
             // '+' is turned into space before decoding, so an encoded %2B still decodes to a
             // literal '+'.
-            ret = Regex.Replace(value.Replace('+', ' '), @"%[0-9a-zA-Z][0-9a-zA-Z]", DecodeEvaluator);
+            ret = Regex.Replace(value.Replace('+', ' '), @"(%[0-9a-fA-F]{2})+", DecodeEvaluator);
             return ret;
         }
 
         private static string EncodeEvaluator(Match match)
         {
-            // Space becomes '+', other characters become %XX of their char code; a char above 0xFF
-            // gives more than two hex digits, and '@' gives %40.
-            return match.Value == " " ? "+" : string.Format("%{0:X2}", System.Convert.ToInt32(match.Value[0]));
+            // Space becomes '+', other characters become %XX of each byte of their UTF-8 form, so
+            // '@' gives %40 and 'é' gives %C3%A9.
+            var sb = new StringBuilder();
+            foreach (byte b in Encoding.UTF8.GetBytes(match.Value))
+                sb.Append(b == ' ' ? "+" : string.Format("%{0:X2}", b));
+            return sb.ToString();
         }
 
         /// <summary>
@@ -367,9 +370,12 @@ namespace ZalvoTo.Libreria
         /// <returns>valore codificato</returns>
         public static string DecodeEvaluator(Match match)
         {
-            // Two hex digits become one char with that code, so "%41" gives "A"; the pattern
-            // admits letters up to z, and a non-hex pair makes int.Parse throw.
-            return System.Convert.ToChar(int.Parse(match.Value.Substring(1), System.Globalization.NumberStyles.HexNumber)).ToString();
+            // Each %XX is one byte, and the bytes of the run are read as UTF-8, so "%41" gives "A"
+            // and "%C3%A9" gives "é".
+            byte[] bytes = new byte[match.Value.Length / 3];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = System.Convert.ToByte(match.Value.Substring(i * 3 + 1, 2), 16);
+            return Encoding.UTF8.GetString(bytes);
         }
 
 
@@ -613,9 +619,7 @@ namespace ZalvoTo.Libreria
         /// <returns></returns>
         public static string GetCRC32(string value)
         {
-            // Hex without padding, so leading zeros are dropped and results can be shorter than
-            // eight characters.
-            return crc32.Calculate(System.Text.Encoding.UTF8.GetBytes(value)).ToString("X");
+            return crc32.Calculate(System.Text.Encoding.UTF8.GetBytes(value)).ToString("X8");
 
         }
         /// <summary>

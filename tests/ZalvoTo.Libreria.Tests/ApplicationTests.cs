@@ -154,13 +154,17 @@ namespace ZalvoTo.Libreria.Tests
             Ui.Run(() =>
             {
                 var main = new Leaving();
-                var other = new System.Windows.Forms.Form();
+                var others = Enumerable.Range(0, 4).Select(i => new System.Windows.Forms.Form()).ToList();
+                int closed = 0;
+                main.FormClosed += (s, e) => closed++;
+                others.ForEach(f => f.FormClosed += (s, e) => closed++);
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (s, e) => { timer.Stop(); other.Show(); main.Quit(); };
+                timer.Tick += (s, e) => { timer.Stop(); others.ForEach(f => f.Show()); main.Quit(); };
                 main.Shown += (s, e) => timer.Start();
                 System.Windows.Forms.Application.Run(main);
                 Assert.True(main.IsDisposed);
-                Assert.True(other.IsDisposed);
+                Assert.True(others.TrueForAll(f => f.IsDisposed));
+                Assert.Equal(5, closed);
             });
         }
     }

@@ -78,7 +78,7 @@ namespace ZalvoTo.Libreria.Tests
             data.Add("e", "", "-");
             data.Add("");
             data.Add("f=raw");
-            Assert.Equal("a=1&b=x+y%26%E8&e=&f=raw", data.Content);
+            Assert.Equal("a=1&b=x+y%26%C3%A8&e=&f=raw", data.Content);
             string response;
             Assert.Equal(HttpStatusCode.OK, HttpWeb.GetResponseByPosting(out response, _url + "ok", data, Encoding.UTF8));
             Assert.Equal("POST /ok ZalvoTo.com " + data.Content, response);

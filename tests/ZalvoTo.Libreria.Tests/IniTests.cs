@@ -25,7 +25,7 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal(when, Ini.Get("when", DateTime.ZERO, "TEST"));
             Assert.Equal(Colour.Blue, Ini.Get("colour", Colour.Red, "TEST"));
             Assert.Equal("none", Ini.Get("missing", "none", "TEST"));
-            Assert.True(File.Exists(Ini.Folder + "\\" + Ini.File));
+            Assert.True(File.Exists(Ini.Folder + IO.SEPARATOR + Ini.File));
         }
 
         [Fact]

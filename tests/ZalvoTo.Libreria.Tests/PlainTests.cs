@@ -49,7 +49,10 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("A", Convert.ToString(new byte[] { 65, 0 }));
             Assert.Equal("2", Convert.ToString(Day.Tue));
             Assert.True(Convert.ToBool("5"));
-            Assert.False(Convert.ToBool("true"));
+            Assert.True(Convert.ToBool("true"));
+            Assert.False(Convert.ToBool("FALSE"));
+            Assert.False(Convert.ToBool("0"));
+            Assert.False(Convert.ToBool("no"));
             Assert.True(Convert.ToBool(true));
             Assert.Equal(0, Convert.ToInt("abc"));
             Assert.Equal(DateTime.ZERO, Convert.ToDatetime(System.DBNull.Value));
@@ -78,6 +81,10 @@ namespace ZalvoTo.Libreria.Tests
                     Assert.Equal(0m, Convert.ToDecimal("x"));
                 }
                 Assert.Equal(",", Culture.DecimalSeparator);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+                Assert.Equal(1.5m, Convert.ToDecimal("1.5"));
+                Assert.Equal(1.5, Convert.ToDouble("1.5"));
+                Assert.Equal(3, Integer.Round("2.6"));
             }
             finally
             {
@@ -91,6 +98,7 @@ namespace ZalvoTo.Libreria.Tests
         {
             Assert.Equal(0xCBF43926u, new Crc32().Calculate(Encoding.ASCII.GetBytes("123456789")));
             Assert.Equal("CBF43926", String.GetCRC32("123456789"));
+            Assert.Equal("0F07F113", String.GetCRC32("k2"));
             Assert.Throws<System.Exception>(() => new Crc32().Calculate(new[] { 300 }));
         }
 
@@ -136,8 +144,17 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("20130503", DateTime.ToStdDateString(d));
             Assert.Equal(new System.DateTime(2013, 5, 3, 13, 35, 55), DateTime.RoundToSecond(d.AddMilliseconds(-201)));
             Assert.Equal(new System.DateTime(2014, 1, 1), DateTime.RoundToSecond(new System.DateTime(2013, 12, 31, 23, 59, 59, 500)));
-            Assert.StartsWith("Fri, 03 May 2013 13:35:55 ", DateTime.ToRFC822(d));
-            Assert.DoesNotContain(":", DateTime.ToRFC822(d).Substring(26));
+            CultureInfo c = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
+                Assert.StartsWith("Fri, 03 May 2013 13:35:55 ", DateTime.ToRFC822(d));
+                Assert.DoesNotContain(":", DateTime.ToRFC822(d).Substring(26));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = c;
+            }
             Assert.True(DateTime.IsZero(default(System.DateTime)));
             Assert.False(DateTime.IsZero(DateTime.INFINITE));
             Assert.Equal(new System.DateTime(2020, 2, 1), DateTime.FromString("01/02/2020", "dd/MM/yyyy"));

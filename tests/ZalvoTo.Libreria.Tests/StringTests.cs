@@ -18,15 +18,18 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("123", String.GetDigits("a1b2c3"));
             Assert.Equal("+39021234", String.GetTelephone("+39 (02) 12-34 +"));
             Assert.Equal(new byte[] { 65, 0, 66, 0 }, String.ToBytes("AB"));
-            Assert.Equal("a\\\\u00e8", String.EncodeNotAsciiChars("aè"));
+            Assert.Equal("\\u00e8\\u2713a", String.EncodeNotAsciiChars("è✓a"));
         }
 
         [Fact]
         public void HtmlUrlAndBase64()
         {
             Assert.Equal("Ciao mondo. Bene", String.StripHtml("<p>Ciao <b>mondo</b> .</p>&nbsp;Bene"));
-            Assert.Equal("a+b%40c%C8-_.!~*'()", String.UrlEncode("a b@cÈ-_.!~*'()"));
+            Assert.Equal("a+b%40c%C3%88-_.!~*'()", String.UrlEncode("a b@cÈ-_.!~*'()"));
             Assert.Equal("a b+c@", String.UrlDecode("a+b%2Bc%40"));
+            Assert.Equal("Perché", String.UrlDecode("Perch%C3%A9"));
+            Assert.Equal("100%good", String.UrlDecode("100%good"));
+            Assert.Equal("Perché ✓ 😀", String.UrlDecode(String.UrlEncode("Perché ✓ 😀")));
             Assert.Equal("Ciao", String.FromBase64(Convert.ToBase64("Ciao")));
             Assert.Equal("è", String.FromBase64("w6g=", Encoding.UTF8));
         }
