@@ -166,7 +166,7 @@ namespace ZalvoTo.Libreria
                 sc = new SmtpClient(Host);
                 // Credentials are set only for a non-empty Username. Otherwise the client keeps
                 // its default credentials.
-                if (Username != "")
+                if (!string.IsNullOrEmpty(Username))
                 {
                     sc.UseDefaultCredentials = false;
                     sc.Credentials = new NetworkCredential(Username, Password);

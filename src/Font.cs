@@ -28,16 +28,16 @@ namespace ZalvoTo.Libreria
         {
             try
             {
-                // Looks up the Families index stored for this key. -1 means the key has not been
-                // loaded yet.
-                int index = -1;
-                foreach (KeyValuePair<string, int> item in Font.Keys)
+                // Looks up the family stored for this key. null means the key has not been loaded
+                // yet.
+                string family = null;
+                foreach (KeyValuePair<string, string> item in Font.Keys)
                     if (item.Key == key)
                     {
-                        index = item.Value;
+                        family = item.Value;
                         break;
                     }
-                if (index == -1)
+                if (family == null)
                 {
                     // Only reached for a new key, so the bytes are copied into unmanaged memory
                     // once per key.
@@ -48,16 +48,20 @@ namespace ZalvoTo.Libreria
                     // next line. cnt receives the number of fonts added.
                     AddFontMemResourceEx(pt, (uint)source.Length, IntPtr.Zero, ref cnt);
                     Font.Pfc.AddMemoryFont(pt, source.Length);
+                    // Families is not in the order of addition, so the family of these bytes is
+                    // read from a collection of their own.
+                    using (PrivateFontCollection one = new PrivateFontCollection())
+                    {
+                        one.AddMemoryFont(pt, source.Length);
+                        family = one.Families[0].Name;
+                    }
                     Marshal.FreeCoTaskMem(pt);
-                    // The index recorded is the last position in Families right after the
-                    // addition.
-                    index = Font.Pfc.Families.Length - 1;
-                    Keys.Add(key, index);
+                    Keys.Add(key, family);
                 }
                 // Size 0 takes the default font's size number as is and applies it in the
                 // requested unit, which is Pixel unless given.
                 if (size == 0) size = SystemFonts.DefaultFont.Size;
-                return new System.Drawing.Font(Font.Pfc.Families[index], size, style, unit);
+                return new System.Drawing.Font(new FontFamily(family, Font.Pfc), size, style, unit);
             }
             catch (Exception ex)
             {
@@ -78,20 +82,20 @@ namespace ZalvoTo.Libreria
         public static System.Drawing.Font LoadFromFile(string filepath, float size, System.Drawing.FontStyle style = FontStyle.Regular, System.Drawing.GraphicsUnit unit = System.Drawing.GraphicsUnit.Pixel)
         {
             // Uses only the first family in the file and leaves the shared Pfc and Keys untouched.
-            System.Drawing.Font font = null;
-            using (PrivateFontCollection pfc = new PrivateFontCollection())
-            {
-                // Carica il FONT
-                pfc.AddFontFile(filepath);
-                // Ritorna il FONT
-                font = new System.Drawing.Font(pfc.Families[0], size, style, unit);
-            }
-            return font;
+            // The collection is kept in Files, since the font draws from it.
+            PrivateFontCollection pfc = new PrivateFontCollection();
+            // Carica il FONT
+            pfc.AddFontFile(filepath);
+            Files.Add(pfc);
+            // Ritorna il FONT
+            return new System.Drawing.Font(pfc.Families[0], size, style, unit);
         }
 
         // Create a new PrivateFontCollection object
         private static PrivateFontCollection Pfc = new PrivateFontCollection();
-        // Coppia: chiave del FONT, indice nella PFC
-        private static Dictionary<string, int> Keys = new Dictionary<string, int>();
+        // Coppia: chiave del FONT, famiglia nella PFC
+        private static Dictionary<string, string> Keys = new Dictionary<string, string>();
+        // Le collezioni dei FONT caricati da file
+        private static List<PrivateFontCollection> Files = new List<PrivateFontCollection>();
     }
 }

@@ -147,6 +147,7 @@ namespace ZalvoTo.Libreria
             FtpStatusCode result = FtpStatusCode.Undefined;
             FtpWebRequest request = null;
             FtpWebResponse response = null;
+            data.Exception = false;
             try
             {
                 // Files are sent in order. The first failure stops the loop, so later files are
@@ -182,7 +183,6 @@ namespace ZalvoTo.Libreria
             {
                 string message = ex.Message;
                 data.StatusMessage = message;
-                // Upload sets this but never clears it, so a reused Data keeps it true.
                 data.Exception = true;
                 // Undefined marks failure. StatusCode keeps the status of the last file that
                 // succeeded.

@@ -137,13 +137,13 @@ namespace ZalvoTo.Libreria
             var item = new Item();
             item.modifiers = modifiers;
             item.key = (int)key;
-            // The id mixes modifiers, key and window handle by XOR, and Unregister uses the same
-            // id.
-            item.id = item.modifiers ^ item.key ^ hWnd.ToInt32();
-            // Stored before registering, so an item whose registration failed still stays in the
-            // list.
-            Data.Add(item);
-            return RegisterItem(item);
+            // The id puts the modifiers above the key, so each combination has its own on this
+            // window, and Unregister uses the same id.
+            item.id = (item.modifiers << 8) | item.key;
+            // Only a registered item is kept, for Unregister to release.
+            bool registered = RegisterItem(item);
+            if (registered) Data.Add(item);
+            return registered;
         }
 
         /// <summary>
@@ -173,6 +173,7 @@ namespace ZalvoTo.Libreria
             bool result = true;
             foreach (var item in Data)
                 result = !UnregisterHotKey(hWnd, item.id) ? false : result;
+            Data.Clear();
             return result;
         }
 

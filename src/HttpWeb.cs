@@ -393,11 +393,13 @@ namespace ZalvoTo.Libreria
             // catch below. Error statuses already come back as a response from the inner overload.
             try
             {
-                HttpWebResponse WebResp = GetResponseByPosting(url, data, encoding, header);
-                StreamReader sr = new StreamReader(WebResp.GetResponseStream());
-                response = sr.ReadToEnd();
+                using (HttpWebResponse WebResp = GetResponseByPosting(url, data, encoding, header))
+                {
+                    StreamReader sr = new StreamReader(WebResp.GetResponseStream());
+                    response = sr.ReadToEnd();
 
-                return WebResp.StatusCode;
+                    return WebResp.StatusCode;
+                }
             }
             catch (WebException ex)
             {
@@ -453,12 +455,14 @@ namespace ZalvoTo.Libreria
         {
             try
             {
-                HttpWebResponse WebResp = GetResponse(url, requestHeader);
-                StreamReader sr = new StreamReader(WebResp.GetResponseStream());
-                response = sr.ReadToEnd();
-                responseHeader = new Header(WebResp.Headers);
+                using (HttpWebResponse WebResp = GetResponse(url, requestHeader))
+                {
+                    StreamReader sr = new StreamReader(WebResp.GetResponseStream());
+                    response = sr.ReadToEnd();
+                    responseHeader = new Header(WebResp.Headers);
 
-                return WebResp.StatusCode;
+                    return WebResp.StatusCode;
+                }
             }
             catch (WebException ex)
             {
@@ -495,11 +499,13 @@ namespace ZalvoTo.Libreria
         {
             try
             {
-                HttpWebResponse WebResp = GetResponse(url, header);
-                StreamReader sr = new StreamReader(WebResp.GetResponseStream());
-                response = sr.ReadToEnd();
+                using (HttpWebResponse WebResp = GetResponse(url, header))
+                {
+                    StreamReader sr = new StreamReader(WebResp.GetResponseStream());
+                    response = sr.ReadToEnd();
 
-                return WebResp.StatusCode;
+                    return WebResp.StatusCode;
+                }
             }
             catch (WebException ex)
             {
@@ -562,8 +568,8 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public static System.Net.HttpStatusCode SendDataByPosting(string url, string data)
         {
-            HttpWebResponse result = GetResponseByPosting(url, data);
-            return result.StatusCode;
+            using (HttpWebResponse result = GetResponseByPosting(url, data))
+                return result.StatusCode;
         }
 
         /// <summary>

@@ -66,6 +66,9 @@ namespace ZalvoTo.Libreria.Tests
 
                     data = new FtpWeb.Data(Path.Combine(sources, "a.txt")) { Host = "127.0.0.1:" + port, User = "zalvo", Password = "sbagliata" };
                     Assert.Equal(FtpStatusCode.Undefined, FtpWeb.Upload(data));
+                    data.Password = "segreta";
+                    Assert.Equal(FtpStatusCode.ClosingData, FtpWeb.Upload(data));
+                    Assert.False(data.Exception);
                 }
                 finally
                 {

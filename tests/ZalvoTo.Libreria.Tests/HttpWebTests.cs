@@ -2,6 +2,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ZalvoTo.Libreria.Tests
@@ -84,7 +85,16 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("POST /ok ZalvoTo.com " + data.Content, response);
             Assert.Equal(HttpStatusCode.OK, HttpWeb.GetResponseByPosting(out response, _url + "ok", "z=è", Encoding.UTF8, new HttpWeb.Header("X-UserApiKey", "k")));
             Assert.Equal("POST /ok ZalvoTo.com z=è", response);
-            Assert.Equal(HttpStatusCode.OK, HttpWeb.SendDataByPosting(_url + "ok", data));
+            // Each call closes its response, so the keep-alive connections come free at once.
+            Assert.True(Task.Run(() =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.Equal(HttpStatusCode.OK, HttpWeb.SendDataByPosting(_url + "ok", data));
+                    Assert.Equal(HttpStatusCode.OK, HttpWeb.GetResponse(out response, _url + "ok"));
+                    Assert.Equal(HttpStatusCode.OK, HttpWeb.GetResponseByPosting(out response, _url + "ok", data));
+                }
+            }).Wait(10000));
             using (HttpWebResponse r = HttpWeb.GetResponseByPosting(_url + "ok", data, new HttpWeb.Header("User-Agent", "altro")))
                 Assert.Equal("POST /ok altro " + data.Content, new StreamReader(r.GetResponseStream()).ReadToEnd());
         }

@@ -7,6 +7,7 @@ namespace ZalvoTo.Libreria.Tests
 {
     /// <summary>
     /// An SMTP server on 127.0.0.1:25 (Debian's python3-aiosmtpd), which prints what it receives.
+    /// It offers AUTH without requiring it, and refuses every login.
     /// </summary>
     public sealed class MailServer : System.IDisposable
     {
@@ -15,7 +16,8 @@ namespace ZalvoTo.Libreria.Tests
 
         public MailServer()
         {
-            var start = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:25")
+            var start = new ProcessStartInfo("/usr/bin/python3", "-u -c \"import time; from aiosmtpd.controller import Controller; from aiosmtpd.handlers import Debugging; from aiosmtpd.smtp import AuthResult; "
+                + "Controller(Debugging(), hostname='127.0.0.1', port=25, timeout=5, authenticator=lambda *a: AuthResult(success=False), auth_require_tls=False).start(); time.sleep(600)\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
