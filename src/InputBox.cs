@@ -113,6 +113,7 @@ namespace ZalvoTo.Libreria
 
             //Set a default result value.
             ResultValue = "";
+            DialogRes = DialogResult.Cancel;
 
             //Set the buttons captions.
             buttonTextArray[0] = LoadCaption(CAPTION.OK, "OK");
@@ -170,7 +171,7 @@ namespace ZalvoTo.Libreria
             // The text box is read after ShowDialog returns. The form is only hidden at that
             // point, so the control still holds the text that was typed.
             ResultValue = control.Text;
-            // DialogRes is static and is set only by the button and Enter handlers.
+            // DialogRes is Cancel unless the button or Enter handlers set it.
             return DialogRes;
 
         }

@@ -44,6 +44,9 @@ namespace ZalvoTo.Libreria
 			frm.Controls.Clear();
 			// Stays -1 unless the combo box ends up with a selection after the dialog closes.
 			ResultValue = -1;
+			// Stays Cancel unless a button or Enter sets it, as when the dialog is closed from
+			// its window.
+			DialogRes = System.Windows.Forms.DialogResult.Cancel;
 
             // Captions come from the system's own resources so they follow the Windows language,
             // with English used when loading fails.
@@ -238,6 +241,7 @@ namespace ZalvoTo.Libreria
 			CmbBox.Size = new System.Drawing.Size(180, 22);
 			CmbBox.Location = new System.Drawing.Point(90, 70);
 			CmbBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			CmbBox.KeyDown += new KeyEventHandler(textBox_KeyDown);
 			CmbBox.Name = "comboBox";
 			if (ListItems != null)
 			{

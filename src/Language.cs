@@ -501,10 +501,10 @@ namespace ZalvoTo.Libreria
                 CurrentCode = "";
 
                 // No equal
-                string filename = GetFileFullPath(code + INI.EXTENSION);
-                // If the file is not found, GetFileFullPath returns an empty string, and that is
-                // what gets passed here.
-                string[] lines = IO.FromFileByLines(filename);
+                string filename = GetFileFullPath(code + FileExtension);
+                // If the file is not found, GetFileFullPath returns an empty string: no line is
+                // read, and false is returned.
+                string[] lines = filename == "" ? new string[0] : IO.FromFileByLines(filename);
 
                 // Load all file lines                
                 foreach (string line in lines)

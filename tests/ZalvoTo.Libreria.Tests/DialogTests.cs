@@ -54,6 +54,10 @@ namespace ZalvoTo.Libreria.Tests
                 });
                 Assert.Equal(DialogResult.OK, InputBox.ShowDialog("?", "", InputBox.Buttons.YesNo, InputBox.Icon.Exclamation));
                 Assert.Equal("invio", InputBox.ResultValue);
+
+                // Closed from its window, with no button pressed.
+                Ui.OnNextForm(f => f.Close());
+                Assert.Equal(DialogResult.Cancel, InputBox.ShowDialog("?"));
             });
         }
 
@@ -77,6 +81,14 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("Yes,No", captions);
             Assert.Equal(DialogResult.Yes, result);
             Assert.Equal(2, InputList.ResultValue);
+            Ui.Run(() =>
+            {
+                Ui.OnNextForm(f => f.Close());
+                Assert.Equal(DialogResult.Cancel, InputList.ShowDialog("Quale?", "", InputList.Buttons.OkCancel, InputList.Icon.Information, new[] { "uno" }, 0));
+                Ui.OnNextForm(f => Ui.Press(Ui.Find<ComboBox>(f), Keys.Enter));
+                Assert.Equal(DialogResult.OK, InputList.ShowDialog("Quale?", "", InputList.Buttons.OkCancel, InputList.Icon.Information, new[] { "uno" }, 0));
+                Assert.Equal(0, InputList.ResultValue);
+            });
         }
 
         [Fact]

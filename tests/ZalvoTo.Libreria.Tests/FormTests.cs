@@ -173,6 +173,14 @@ namespace ZalvoTo.Libreria.Tests
                     Assert.Equal(0, f.Languages.Items.Count);
                     Assert.Equal("Ciao |Preso 1 di 2", f.Greeting.Text);
                 }
+                // Without a combo, a stored code with no file loads nothing and the hooks still run.
+                Language.Code = "zz";
+                using (var f = new TestForm("LANG") { WithLanguage = true })
+                {
+                    f.Show();
+                    Assert.Contains("SetCtrlsByLang", f.Calls);
+                    Assert.StartsWith("hello|", f.Greeting.Text);
+                }
             });
             Language.Code = "en";
         }

@@ -34,8 +34,7 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal("senza uguale", Language.Get("senza uguale"));
             Assert.Equal("testo", Language.Get("testo"));
             Assert.Equal("!?EMPTY?!", Language.Get(""));
-            // A missing file reaches the reader as an empty path.
-            Assert.Throws<System.ArgumentException>(() => Language.Load("zz"));
+            Assert.False(Language.Load("zz"));
             Assert.Equal("hello", Language.Get("hello"));
             Language.Add("solo", "aggiunto");
             Assert.Equal("aggiunto", Language.Get("solo"));
@@ -79,6 +78,18 @@ namespace ZalvoTo.Libreria.Tests
                 }
             });
             Assert.Equal(new[] { "English=0", "Italiano=1", "--- XX ---=2" }, lines);
+            // Load takes the files of the "extension" setting, as LoadList does.
+            File.WriteAllText(folder + IO.SEPARATOR + "fr.lng", ";# Français #;\r\nhello=Bonjour\r\n");
+            Ini.Set("extension", ".lng", "LANGUAGE");
+            try
+            {
+                Assert.True(Language.Load("fr"));
+                Assert.Equal("Bonjour", Language.Get("hello"));
+            }
+            finally
+            {
+                Ini.Set("extension", ".ini", "LANGUAGE");
+            }
         }
 
         [Fact]
