@@ -123,11 +123,11 @@ namespace ZalvoTo.Libreria
                     int lS = s.Length;
                     int i = Convert.ToInt(s);
                     // Up to seven fraction digits are scaled to milliseconds: "5" gives 500, "123"
-                    // gives 123, and "1234567" gives 123.
+                    // gives 123, and "1234567" gives 123. "9996" rounds to 1000, the next second.
                     double cf = Math.Pow(10, 3 - lS);
                     milliseconds = Convert.ToInt(Math.Round(cf * i, 0));
                 }
-                result = new System.DateTime(y, m, d, h, min, sec, milliseconds);
+                result = new System.DateTime(y, m, d, h, min, sec).AddMilliseconds(milliseconds);
             }
             catch
             {

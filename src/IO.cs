@@ -346,9 +346,9 @@ namespace ZalvoTo.Libreria
 			try
 			{
 				string newName = newname;
-				// A name without a drive colon is treated as relative to the file's current
-				// folder, so "b.txt" renames C:\x\a.txt to C:\x\b.txt.
-				if (newName.IndexOf(':') == -1)
+				// A name without a drive colon or a root is treated as relative to the file's
+				// current folder, so "b.txt" renames C:\x\a.txt to C:\x\b.txt.
+				if (newName.IndexOf(':') == -1 && !Path.IsPathRooted(newName))
 				{
 					newName = GetFolder(filepath);
 					if (!newName.EndsWith(SEPARATOR))
@@ -470,10 +470,10 @@ namespace ZalvoTo.Libreria
 
         public static string GetFolder(string path)
         {
-			// A path without an extension is treated as a folder. With a trailing separator added,
-			// GetDirectoryName returns the folder itself: "C:\a\b" gives "C:\a\b", while
-			// "C:\a\b.txt" gives "C:\a".
-			if (GetExtension(path) == "")
+			// A path without an extension is treated as a folder, unless it is an existing file.
+			// With a trailing separator added, GetDirectoryName returns the folder itself:
+			// "C:\a\b" gives "C:\a\b", while "C:\a\b.txt" gives "C:\a".
+			if (GetExtension(path) == "" && !FileExists(path))
 			{
 				path += SEPARATOR;
 			}

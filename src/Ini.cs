@@ -96,11 +96,11 @@ namespace ZalvoTo.Libreria
         }
 
         // Fonctions importées pour écrire et lire un fichier ini.
-        [DllImport("kernel32")]
+        [DllImport("kernel32", CharSet = CharSet.Unicode)]
         private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
-        [DllImport("kernel32")]
-        private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        [DllImport("kernel32", CharSet = CharSet.Unicode)]
+        private static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         /// <summary>
         /// Récupère une valeur dans un fichier ini.

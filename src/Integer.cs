@@ -42,8 +42,9 @@ namespace ZalvoTo.Libreria
         public static int GetRandom(int max, int min = 0)
         {
             // The result falls in [min, max): GetRandom(10, 5) returns 5 to 9. If max is less than
-            // min, Next throws.
-            return (_random.Next(max - min) + min);
+            // min, Next throws. Random is not thread-safe, so the calls take turns.
+            lock (_random)
+                return (_random.Next(max - min) + min);
         }
         public static int GetRandomDigit(int number)
         {

@@ -6,7 +6,8 @@
  * library's project when it does not build on Windows. It holds exactly the functions the
  * library names. The INI profile functions do the real work on the file; the window calls have
  * nothing to do on X11 and answer as Windows does when nothing changed.
- * Mono passes strings as UTF-8 char* and a StringBuilder as a char buffer.
+ * Mono passes strings as UTF-8 char* and a StringBuilder as a char buffer, but to the INI profile
+ * functions (CharSet.Unicode) as UTF-16 wchar_t*, which they turn into UTF-8 for their work.
  */
 #include <ifaddrs.h>
 #include <iconv.h>
@@ -95,6 +96,18 @@ static void trim(const char **s, const char **e)
     while (*e > *s && ((*e)[-1] == ' ' || (*e)[-1] == '\t' || (*e)[-1] == '\r')) (*e)--;
 }
 
+/* A UTF-16 string of the caller's as UTF-8, to be freed; NULL stays NULL. */
+static char *narrow(const uint16_t *wide)
+{
+    if (wide == NULL) return NULL;
+    size_t n = 0, len;
+    while (wide[n]) n++;
+    char *text = convert("UTF-8", "UTF-16LE", (const char *)wide, n * 2, &len);
+    if (text == NULL) return calloc(1, 1);
+    text[len] = '\0';
+    return text;
+}
+
 static int same(const char *s, const char *e, const char *name)
 {
     size_t n = strlen(name);
@@ -150,7 +163,7 @@ static void ini_find(const char *text, const char *section, const char *key, ini
     }
 }
 
-int GetPrivateProfileString(const char *section, const char *key, const char *def, char *buffer, int size, const char *path)
+static int profile_get(const char *section, const char *key, const char *def, uint16_t *buffer, int size, const char *path)
 {
     if (buffer == NULL || size <= 0) return 0;
     ini_file f;
@@ -167,19 +180,22 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     }
     else
         f.text = NULL;
-    size_t n = e - s;
+    size_t n = 0;
+    uint16_t *wide = (uint16_t *)convert("UTF-16LE", "UTF-8", s, e - s, &n);
+    n = wide != NULL ? n / 2 : 0;
     if (n > (size_t)size - 1)
     {
         n = size - 1;
-        while (n > 0 && (s[n] & 0xC0) == 0x80) n--;    /* no cut inside a UTF-8 character */
+        if (n > 0 && (wide[n - 1] & 0xFC00) == 0xD800) n--;    /* no cut inside a surrogate pair */
     }
-    memcpy(buffer, s, n);
-    buffer[n] = '\0';
+    if (n > 0) memcpy(buffer, wide, n * 2);
+    buffer[n] = 0;
+    free(wide);
     free(f.text);
     return (int)n;
 }
 
-int64_t WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
+static int profile_write(const char *section, const char *key, const char *value, const char *path)
 {
     if (section == NULL || key == NULL || value == NULL) return 0;
     ini_file f;
@@ -218,6 +234,22 @@ int64_t WritePrivateProfileString(const char *section, const char *key, const ch
     out.text[out.len] = '\0';
     int ok = ini_save(path, &out);
     free(insert); free(out.text); free(f.text);
+    return ok;
+}
+
+int GetPrivateProfileString(const uint16_t *section, const uint16_t *key, const uint16_t *def, uint16_t *buffer, int size, const uint16_t *path)
+{
+    char *s = narrow(section), *k = narrow(key), *d = narrow(def), *p = narrow(path);
+    int n = profile_get(s, k, d, buffer, size, p ? p : "");
+    free(s); free(k); free(d); free(p);
+    return n;
+}
+
+int WritePrivateProfileString(const uint16_t *section, const uint16_t *key, const uint16_t *value, const uint16_t *path)
+{
+    char *s = narrow(section), *k = narrow(key), *v = narrow(value), *p = narrow(path);
+    int ok = profile_write(s, k, v, p ? p : "");
+    free(s); free(k); free(v); free(p);
     return ok;
 }
 

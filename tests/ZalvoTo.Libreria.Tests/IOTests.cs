@@ -38,6 +38,13 @@ namespace ZalvoTo.Libreria.Tests
             Assert.True(IO.RenameFile(folder + sep + "b.bin", "d.bin"));
             Assert.True(IO.FileExists(folder + sep + "d.bin"));
             Assert.False(IO.RenameFile(folder + sep + "b.bin", "e.bin"));
+            // A file without extension is a file, not a folder, once it exists.
+            IO.ToFile("n", folder + sep + "noext");
+            Assert.True(IO.RenameFile(folder + sep + "noext", "renamed"));
+            Assert.True(IO.FileExists(folder + sep + "renamed"));
+            Assert.Equal(folder + sep + "t.txt", IO.CopyFile(folder + sep + "renamed", "t.txt"));
+            Assert.True(IO.DeleteFile(folder + sep + "renamed"));
+            Assert.True(IO.DeleteFile(folder + sep + "t.txt"));
             Assert.True(IO.DeleteFiles(folder, "*.bin"));
             Assert.False(IO.FileExists(folder + sep + "d.bin"));
             Assert.True(IO.DeleteFile(folder + sep + "c.TXT"));

@@ -171,6 +171,8 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal(new System.DateTime(2020, 1, 2, 3, 4, 5, 500), DateTime.FromStdString("20200102030405" + "5"));
             Assert.Equal(123, DateTime.FromStdString("20200102030405123").Millisecond);
             Assert.Equal(123, DateTime.FromStdString("2020010203040512345678").Millisecond);
+            // A fraction just below a full second rounds up to the next second.
+            Assert.Equal(new System.DateTime(2020, 1, 2, 3, 4, 6), DateTime.FromStdString("20200102030405" + "9996"));
             Assert.Equal(new System.DateTime(2020, 1, 2, 3, 4, 6), DateTime.FromStdString("20200102030405" + "5", true));
             Assert.Equal(DateTime.ZERO, DateTime.FromStdString("2020010203"));
             Assert.Equal(DateTime.ZERO, DateTime.FromStdString("2020"));
@@ -205,6 +207,12 @@ namespace ZalvoTo.Libreria.Tests
                 int r = Integer.GetRandom(10, 5);
                 Assert.InRange(r, 5, 9);
                 Assert.InRange(Integer.GetRandomDigit(2), 0, 99);
+            }
+            // Calls from many threads at once leave the shared generator working.
+            for (int round = 0; round < 20; round++)
+            {
+                System.Threading.Tasks.Parallel.For(0, 1000000, i => Integer.GetRandom(1000));
+                Assert.Contains(Enumerable.Range(0, 100).Select(i => Integer.GetRandom(1000)), r => r != 0);
             }
         }
 
