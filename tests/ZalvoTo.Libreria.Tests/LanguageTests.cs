@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -78,6 +79,26 @@ namespace ZalvoTo.Libreria.Tests
                 }
             });
             Assert.Equal(new[] { "English=0", "Italiano=1", "--- XX ---=2" }, lines);
+            // A folder that both the data folder and the program folder reach lists each file once.
+            Ini.Set("folder", string.Concat(Enumerable.Repeat("../", 40)) + folder.TrimStart('/'), "LANGUAGE");
+            try
+            {
+                Ui.Run(() =>
+                {
+                    var combo = new ComboBox();
+                    using (var form = new System.Windows.Forms.Form())
+                    {
+                        form.Controls.Add(combo);
+                        form.Show();
+                        Assert.True(Language.LoadList(ref combo, false));
+                        Assert.Equal(3, combo.Items.Count);
+                    }
+                });
+            }
+            finally
+            {
+                Ini.Set("folder", "langs", "LANGUAGE");
+            }
             // Load takes the files of the "extension" setting, as LoadList does.
             File.WriteAllText(folder + IO.SEPARATOR + "fr.lng", ";# Français #;\r\nhello=Bonjour\r\n");
             Ini.Set("extension", ".lng", "LANGUAGE");
