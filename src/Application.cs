@@ -83,7 +83,8 @@ namespace ZalvoTo.Libreria
                 // Element 0 of the command-line arguments is the program path as it was started.
                 // Under a debugger the hosting process name ends in .vshost.exe, and replacing it
                 // gives the real executable, so Name and the autorun value match a normal run.
-                string result = Environment.GetCommandLineArgs()[0];
+                // A relative start name is made full, so the path holds from any folder.
+                string result = System.IO.Path.GetFullPath(Environment.GetCommandLineArgs()[0]);
                 if (Debugger.IsAttached)
                 { // if is Debugging...
                     result = result.Replace(".vshost.exe", ".exe");
@@ -291,6 +292,8 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public static void StartCPUcounter(int milliSecsLoop = 1500)
         {
+            // A counter already running is stopped first, so only one is left to stop.
+            StopCPUcounter();
             try
             {
                 // The counter instance is chosen by process name. The last argument opens it

@@ -55,7 +55,7 @@ namespace ZalvoTo.Libreria
                         one.AddMemoryFont(pt, source.Length);
                         family = one.Families[0].Name;
                     }
-                    Marshal.FreeCoTaskMem(pt);
+                    // The memory is not freed: the collection keeps drawing the font from it.
                     Keys.Add(key, family);
                 }
                 // Size 0 takes the default font's size number as is and applies it in the

@@ -153,14 +153,21 @@ namespace ZalvoTo.Libreria
             System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(currentProcess.ProcessName);
             foreach (System.Diagnostics.Process process in processes)
             {
-                //Ignore the current process
-                if (
-                    (process.Id != currentProcess.Id) &&
-                    (process.MainModule.FileName == currentProcess.MainModule.FileName)
-                   )
+                // A process whose module can't be read (another user's, or elevated) is skipped.
+                try
                 {
-                    otherProcess = process;
-                    break;
+                    //Ignore the current process
+                    if (
+                        (process.Id != currentProcess.Id) &&
+                        (process.MainModule.FileName == currentProcess.MainModule.FileName)
+                       )
+                    {
+                        otherProcess = process;
+                        break;
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
                 }
             }
             // Application.Exit returns to the caller, so code after MustBeSingleInstance still

@@ -108,7 +108,8 @@ namespace ZalvoTo.Libreria
             //Assure pour le prochain appel de ShowDialog.
             frm.TopMost = true; 
             // One static form is reused for every call, so the controls from the previous dialog
-            // are removed first.
+            // are disposed and removed first.
+            for (int i = frm.Controls.Count - 1; i >= 0; i--) frm.Controls[i].Dispose();
             frm.Controls.Clear();
 
             //Set a default result value.
@@ -133,6 +134,7 @@ namespace ZalvoTo.Libreria
             frm.Text = Title;
             frm.ShowIcon = false;
             frm.ShowInTaskbar = ShowInTaskBar;
+            frm.FormClosing -= new FormClosingEventHandler(frm_FormClosing);
             frm.FormClosing += new FormClosingEventHandler(frm_FormClosing);
             frm.StartPosition = FormStartPosition.CenterParent;
 

@@ -39,8 +39,9 @@ namespace ZalvoTo.Libreria
 		{
 			// The form and its result fields are static and shared, so only one of these dialogs
 			// can be open at a time. Controls are cleared on every call because the same Form
-			// instance is reused.
+			// instance is reused; those of the previous call are disposed.
 			Application.UseWaitCursor = false;
+			for (int i = frm.Controls.Count - 1; i >= 0; i--) frm.Controls[i].Dispose();
 			frm.Controls.Clear();
 			// Stays -1 unless the combo box ends up with a selection after the dialog closes.
 			ResultValue = -1;
@@ -62,7 +63,8 @@ namespace ZalvoTo.Libreria
 			frm.Text = Title;
 			frm.ShowIcon = false;
 			frm.ShowInTaskbar = ShowInTaskBar;
-			// The handler only writes a trace line and never cancels closing.
+			// The handler only writes a trace line and never cancels closing; it is added once.
+			frm.FormClosing -= new FormClosingEventHandler(frm_FormClosing);
 			frm.FormClosing += new FormClosingEventHandler(frm_FormClosing);
 			frm.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 

@@ -18,7 +18,7 @@ namespace ZalvoTo.Libreria.Tests
         [Fact]
         public void IdentityAndFolders()
         {
-            string exe = System.Environment.GetCommandLineArgs()[0];
+            string exe = Path.GetFullPath(System.Environment.GetCommandLineArgs()[0]);
             Assert.Equal(exe, Application.ExecutablePath);
             Assert.Equal(Path.GetFileNameWithoutExtension(exe), Application.Name);
             Assert.Equal(Path.GetDirectoryName(exe), Application.Folder);
