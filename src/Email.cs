@@ -158,11 +158,11 @@ namespace ZalvoTo.Libreria
         public bool Send(bool dontcloseit = false)
         {
             bool success = false;
+            SmtpClient sc = null;
 
             try
             {
                 _errorMsg = "";
-                SmtpClient sc = null;
                 sc = new SmtpClient(Host);
                 // Credentials are set only for a non-empty Username. Otherwise the client keeps
                 // its default credentials.
@@ -190,8 +190,9 @@ namespace ZalvoTo.Libreria
             }
             finally
             {
+                if (sc != null) sc.Dispose();
                 // Pass true to keep the message for another Send. Otherwise it is disposed here,
-                // even after a failure.
+                // even after a failure, and the next use starts a new one.
                 if (!dontcloseit) Close();
             }
             return success;
@@ -200,7 +201,8 @@ namespace ZalvoTo.Libreria
 
         public void Close()
         {
-            _ms.Dispose();
+            if (_ms != null) _ms.Dispose();
+            _ms = null;
         }
 
         public void LoadXml(string filepath)

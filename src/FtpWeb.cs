@@ -163,14 +163,14 @@ namespace ZalvoTo.Libreria
 
                     string source = data.GetSource(i);
 
-                    Stream writer = request.GetRequestStream();
-                    FileStream sourceStream = File.OpenRead(source);
-                    sourceStream.CopyTo(writer);
-                    sourceStream.Close();
                     // The request stream is closed before GetResponse, which completes the upload
-                    // of this file.
-                    writer.Close();
+                    // of this file; both streams are closed on a failure too.
+                    using (Stream writer = request.GetRequestStream())
+                    using (FileStream sourceStream = File.OpenRead(source))
+                        sourceStream.CopyTo(writer);
 
+                    // The response of the file before is closed before the next one is read.
+                    if (response != null) response.Close();
                     response = (FtpWebResponse)request.GetResponse();
                     data.StatusCode = response.StatusCode;
                     data.StatusMessage = response.StatusDescription;

@@ -290,10 +290,12 @@ namespace ZalvoTo.Libreria
                 // including the one GetResponse throws for a 404 or other error status, leaves the
                 // result false.
                 request.Method = "HEAD";
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                // Only an exact 200 counts. A redirect that is not followed, or a 204, returns
-                // false.
-                b = response.StatusCode == System.Net.HttpStatusCode.OK;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    // Only an exact 200 counts. A redirect that is not followed, or a 204, returns
+                    // false.
+                    b = response.StatusCode == System.Net.HttpStatusCode.OK;
+                }
             }
             catch
             {
@@ -338,8 +340,8 @@ namespace ZalvoTo.Libreria
             HttpWebResponse WebResp = null;
 
             // GetResponse throws a WebException for 4xx and 5xx statuses. The response carried by
-            // the exception is returned, so callers still see the status. It is null when no
-            // response arrived at all, for example when the name cannot be resolved.
+            // the exception is returned, so callers still see the status. When no response arrived
+            // at all, for example when the server closed the connection, the exception goes on.
             try
             {
                 WebResp = (HttpWebResponse)WebReq.GetResponse();
@@ -347,6 +349,7 @@ namespace ZalvoTo.Libreria
             catch (WebException ex)
             {
                 WebResp = (HttpWebResponse)ex.Response;
+                if (WebResp == null) throw;
             }
 
             return WebResp;

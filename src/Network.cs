@@ -60,7 +60,7 @@ namespace ZalvoTo.Libreria
             // preferisco non chiamarlo 'geIpAddress()' in quanto potrebbe interferire
             // farebbe solo ritornare la prima interfaccia con l'IpAddress (abilitata o meno)
 
-            string localIp = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork).ToString();
+            string localIp = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(ip => ip.AddressFamily == AddressFamily.InterNetwork)?.ToString();
             return localIp;
         }
 
@@ -81,6 +81,8 @@ namespace ZalvoTo.Libreria
             }
             p.Start();
             string result = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            p.Dispose();
             string line = result.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)
                                 .FirstOrDefault(l => l.Contains("SSID") && !l.Contains("BSSID"));
 
@@ -400,13 +402,13 @@ namespace ZalvoTo.Libreria
                     UdpClient client = result.AsyncState as UdpClient;
                     IPEndPoint endPoint = new IPEndPoint(IPAddress.Any, PORT);
 
-                    // Get the actual message
-                    byte[] datagram = client.EndReceive(result, ref endPoint);
-                    string message = System.Text.Encoding.UTF8.GetString(datagram);
-                    Debug.WriteLine("Network.Udp.OnUdpDataReceive(): " + message);
-
                     try
                     {
+                        // Get the actual message (a socket error ends in the catch below)
+                        byte[] datagram = client.EndReceive(result, ref endPoint);
+                        string message = System.Text.Encoding.UTF8.GetString(datagram);
+                        Debug.WriteLine("Network.Udp.OnUdpDataReceive(): " + message);
+
                         if (message.StartsWith(KEY))
                         {
                             // check whether the packet is related to the device's network or not:
@@ -639,7 +641,7 @@ namespace ZalvoTo.Libreria
 
             void Ping_Completed(object sender, PingCompletedEventArgs e)
             {
-                _counter -= 1;
+                ((Ping)sender).Dispose();
 
                 string ip = (string)e.UserState;
                 Host host = new Host(ip);
@@ -666,12 +668,17 @@ namespace ZalvoTo.Libreria
 
                 RaiseEvent_HostFound(host);
 
-                _hosts.Add(host);
-
-                if (_counter == 0)
+                // Completions may come on several threads at once: each one is counted with its host.
+                lock (_hosts)
                 {
-                    _hosts.Sort();
-                    RaiseEvent_ProbeEnd(_hosts);
+                    _hosts.Add(host);
+                    _counter -= 1;
+
+                    if (_counter == 0)
+                    {
+                        _hosts.Sort();
+                        RaiseEvent_ProbeEnd(_hosts);
+                    }
                 }
             }
 

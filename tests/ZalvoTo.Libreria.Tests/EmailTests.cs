@@ -36,6 +36,18 @@ namespace ZalvoTo.Libreria.Tests
                 Assert.Contains(System.Convert.ToBase64String(body), received);
                 Assert.Contains("allegato.txt", received);
                 Assert.Contains("flusso.bin", received);
+
+                // The same Email sends a new message after the one it closed, with nothing of the old one.
+                email.From = "da@test.local";
+                email.To = "d@test.local";
+                email.Body = "Di nuovo";
+                email.AddFile(file);
+                Assert.True(email.Send(), email.ErrorMessage);
+                received = server.Received(2);
+                received = received.Substring(received.IndexOf("END MESSAGE"));
+                Assert.Contains("To: d@test.local\n", received);
+                Assert.DoesNotContain("c@test.local", received);
+                Assert.DoesNotContain("flusso.bin", received);
             }
         }
 

@@ -114,6 +114,30 @@ namespace ZalvoTo.Libreria.Tests
             Assert.True(HttpWeb.UrlExists(_url + "ok"));
             Assert.False(HttpWeb.UrlExists(_url + "missing"));
             Assert.False(HttpWeb.UrlExists("http://127.0.0.1:1/"));
+
+            // A server that reads the post and closes with no answer: the WebException goes on.
+            var silent = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/";
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = silent.AcceptTcpClient())
+                        {
+                            var read = new StringBuilder();
+                            var buffer = new byte[4096];
+                            int n;
+                            while (!read.ToString().EndsWith("a=1") && (n = client.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                                read.Append(Encoding.ASCII.GetString(buffer, 0, n));
+                        }
+                }
+                catch { }
+            }) { IsBackground = true }.Start();
+            Assert.Throws<WebException>(() => HttpWeb.GetResponseByPosting(out response, url, "a=1"));
+            Assert.Throws<WebException>(() => HttpWeb.SendDataByPosting(url, "a=1"));
+            silent.Stop();
         }
 
         [Fact]

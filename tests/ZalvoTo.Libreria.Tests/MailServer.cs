@@ -33,14 +33,14 @@ namespace ZalvoTo.Libreria.Tests
         }
 
         /// <summary>
-        /// What the server printed, once it has printed the end of a message.
+        /// What the server printed, once it has printed the end of that many messages.
         /// </summary>
-        public string Received()
+        public string Received(int messages = 1)
         {
             for (int i = 0; i < 100; i++)
             {
                 lock (_received)
-                    if (_received.ToString().Contains("END MESSAGE")) return _received.ToString();
+                    if (_received.ToString().Split(new[] { "END MESSAGE" }, System.StringSplitOptions.None).Length > messages) return _received.ToString();
                 Thread.Sleep(100);
             }
             lock (_received) return _received.ToString();

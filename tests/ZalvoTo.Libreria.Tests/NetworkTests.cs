@@ -187,6 +187,16 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal(Enumerable.Range(2, 254).Select(i => "127.0.0." + i + " Success"), found.OrderBy(f => int.Parse(f.Split(' ')[0].Split('.')[3])));
             Assert.Equal(Enumerable.Range(2, 254).Select(i => "127.0.0." + i), probed.Select(h => h.Ip));
             Assert.DoesNotContain(probed, h => h.Name == "???");
+            // Started with no message loop, the replies come on several threads at once.
+            var scanned = new System.Collections.Concurrent.BlockingCollection<List<Network.Host>>();
+            for (int round = 0; round < 10; round++)
+            {
+                var free = new Network.Scanner("127.0.0.1");
+                free.ProbeEnd += (s, e) => scanned.Add(e.Hosts);
+                System.Threading.Tasks.Task.Run(() => free.RetrieveHosts());
+                Assert.True(scanned.TryTake(out probed, 30000));
+                Assert.Equal(Enumerable.Range(2, 254).Select(i => "127.0.0." + i), probed.Select(h => h.Ip));
+            }
             var hosts = new List<Network.Host> { new Network.Host("10.0.0.9") { Name = "b", Status = IPStatus.TimedOut }, new Network.Host("10.0.0.10") { Name = "a" } };
             hosts.Sort(Network.Host.SortByName);
             Assert.Equal("10.0.0.10", hosts[0].Ip);
