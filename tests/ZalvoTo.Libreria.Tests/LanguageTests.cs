@@ -65,6 +65,7 @@ namespace ZalvoTo.Libreria.Tests
             Assert.Equal(folder + IO.SEPARATOR + "en.ini", Language.GetFileFullPath("en.ini"));
             Assert.Equal("", Language.GetFileFullPath("zz.ini"));
             string[] lines = null;
+            int listed = 0;
             Ui.Run(() =>
             {
                 var combo = new ComboBox();
@@ -76,29 +77,21 @@ namespace ZalvoTo.Libreria.Tests
                     lines = new string[combo.Items.Count];
                     for (int i = 0; i < lines.Length; i++)
                         lines[i] = combo.GetItemText(combo.Items[i]) + "=" + Dictionary.GetIndexByKey(combo, new[] { "en", "it", "xx" }[i]);
+                    // A folder that both the data folder and the program folder reach lists each file once.
+                    Ini.Set("folder", string.Concat(Enumerable.Repeat("../", 40)) + folder.TrimStart('/'), "LANGUAGE");
+                    try
+                    {
+                        Assert.True(Language.LoadList(ref combo, false));
+                        listed = combo.Items.Count;
+                    }
+                    finally
+                    {
+                        Ini.Set("folder", "langs", "LANGUAGE");
+                    }
                 }
             });
             Assert.Equal(new[] { "English=0", "Italiano=1", "--- XX ---=2" }, lines);
-            // A folder that both the data folder and the program folder reach lists each file once.
-            Ini.Set("folder", string.Concat(Enumerable.Repeat("../", 40)) + folder.TrimStart('/'), "LANGUAGE");
-            try
-            {
-                Ui.Run(() =>
-                {
-                    var combo = new ComboBox();
-                    using (var form = new System.Windows.Forms.Form())
-                    {
-                        form.Controls.Add(combo);
-                        form.Show();
-                        Assert.True(Language.LoadList(ref combo, false));
-                        Assert.Equal(3, combo.Items.Count);
-                    }
-                });
-            }
-            finally
-            {
-                Ini.Set("folder", "langs", "LANGUAGE");
-            }
+            Assert.Equal(3, listed);
             // Load takes the files of the "extension" setting, as LoadList does.
             File.WriteAllText(folder + IO.SEPARATOR + "fr.lng", ";# Français #;\r\nhello=Bonjour\r\n");
             Ini.Set("extension", ".lng", "LANGUAGE");
