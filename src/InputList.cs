@@ -12,9 +12,7 @@ namespace ZalvoTo.Libreria
     [System.CLSCompliant(true)]
     public static class InputList
 	{
-		#region Bit from main
 		private static System.Windows.Forms.DialogResult DialogRes = System.Windows.Forms.DialogResult.None;
-		#endregion
 
         private static System.Windows.Forms.Form frm = new Form();
         private static string[] buttonTextArray = new string[4];
@@ -181,7 +179,7 @@ namespace ZalvoTo.Libreria
 			// Three slots cover the largest set, YesNoCancel. Smaller sets leave trailing nulls.
 			System.Windows.Forms.Button[] buttons = new System.Windows.Forms.Button[3];
             Button cmdOK = new Button(),
-			    cmdCance = new Button(),
+			    cmdCancel = new Button(),
 			    cmdYes = new Button(),
 			    cmdNo = new Button();
 
@@ -191,8 +189,8 @@ namespace ZalvoTo.Libreria
 			cmdYes.Name = "Yes";
 			cmdNo.Text = buttonTextArray[2];
 			cmdNo.Name = "No";
-			cmdCance.Text = buttonTextArray[3];
-			cmdCance.Name = "Cancel";
+			cmdCancel.Text = buttonTextArray[3];
+			cmdCancel.Name = "Cancel";
 
 			switch (button)
 			{
@@ -205,8 +203,8 @@ namespace ZalvoTo.Libreria
 				case Buttons.OkCancel:
 					cmdOK.Location = new System.Drawing.Point(170, 101);
 					buttons[0] = cmdOK;
-					cmdCance.Location = new System.Drawing.Point(250, 101);
-					buttons[1] = cmdCance;
+					cmdCancel.Location = new System.Drawing.Point(250, 101);
+					buttons[1] = cmdCancel;
 					break;
 				case Buttons.YesNo:
 					cmdYes.Location = new System.Drawing.Point(170, 101);
@@ -219,8 +217,8 @@ namespace ZalvoTo.Libreria
 					buttons[0] = cmdYes;
 					cmdNo.Location = new System.Drawing.Point(170, 101);
 					buttons[1] = cmdNo;
-					cmdCance.Location = new System.Drawing.Point(250, 101);
-					buttons[2] = cmdCance;
+					cmdCancel.Location = new System.Drawing.Point(250, 101);
+					buttons[2] = cmdCancel;
 					break;
 			}
 
@@ -247,11 +245,9 @@ namespace ZalvoTo.Libreria
 			CmbBox.Name = "comboBox";
 			if (ListItems != null)
 			{
-				string temp;
 				foreach (string str in ListItems)
 				{
-					temp = str;
-					CmbBox.Items.Add(temp);
+					CmbBox.Items.Add(str);
 				}
 				// initialIndex must be -1 (no selection) or a valid item index. Any other value
 				// makes the ComboBox throw ArgumentOutOfRangeException.
