@@ -163,9 +163,8 @@ namespace ZalvoTo.Libreria
                 if (!Enum.IsDefined(typeof(T), result))
                     result = defVal;
             }
-            catch (Exception ex)
+            catch
             {
-                string s = ex.Message;
                 result = defVal;
             }
             return result;

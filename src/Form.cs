@@ -338,7 +338,7 @@ namespace ZalvoTo.Libreria
             {
                 Trace.WriteLine("Form.lstLanguages_SelectedIndexChanged(): setting INI");
                 // Imposta e salva la lingua corrente
-                Language.Code = (string)Dictionary.GetSelectedKey(_lstLanguages);
+                Language.Code = Dictionary.GetSelectedKey(_lstLanguages);
                 // Carica la lingua.
                 LoadLanguage();
             }

@@ -181,8 +181,7 @@ namespace ZalvoTo.Libreria
             }
             catch (Exception ex)
             {
-                string message = ex.Message;
-                data.StatusMessage = message;
+                data.StatusMessage = ex.Message;
                 data.Exception = true;
                 // Undefined marks failure. StatusCode keeps the status of the last file that
                 // succeeded.

@@ -38,9 +38,8 @@ namespace ZalvoTo.Libreria
             byte[] k = Encoding.UTF8.GetBytes(key);
             using (HMACSHA256 hmac = new HMACSHA256(k))
             {
-                var x = hmac.ComputeHash(Encoding.UTF8.GetBytes(text));
                 //compute hash and return in hexadecimal format
-                result = ByteArrayToString(hmac.Hash);
+                result = ByteArrayToString(hmac.ComputeHash(Encoding.UTF8.GetBytes(text)));
             }
             // Lower case, while Get returns upper case. The 32-byte result gives 64 hex
             // characters.

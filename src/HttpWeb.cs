@@ -485,7 +485,6 @@ namespace ZalvoTo.Libreria
                         }
                     }
 
-                    responseHeader = new Header();
                     responseHeader = new Header(WebResp.Headers);
 
                     return WebResp.StatusCode;

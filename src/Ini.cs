@@ -135,7 +135,7 @@ namespace ZalvoTo.Libreria
         public static bool Get(string key, bool defaultValue, string section = DEFAULTSECTION)
         {
             // Booleans are stored as "1" and "0".
-            string value = Convert.ToBool(defaultValue) ? "1" : "0";
+            string value = defaultValue ? "1" : "0";
             return Convert.ToBool(Get(key, value, section, ""));
         }
 
@@ -227,7 +227,7 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public static bool Set(string key, bool value, string section = DEFAULTSECTION)
         {
-            string val = Convert.ToBool(value) ? "1" : "0";
+            string val = value ? "1" : "0";
             return Set(key, val, section, "");
         }
 
@@ -295,7 +295,7 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public bool Read(string key, bool defaultValue, string section = DEFAULTSECTION)
         {
-            string dv = Convert.ToBool(defaultValue) ? "1" : "0";
+            string dv = defaultValue ? "1" : "0";
             return Convert.ToBool(Read(key, dv, section));
         }
 
@@ -349,7 +349,7 @@ namespace ZalvoTo.Libreria
         /// </summary>
         public bool Write(string key, bool value, string section = DEFAULTSECTION)
         {
-            string v = Convert.ToBool(value) ? "1" : "0";
+            string v = value ? "1" : "0";
             return Write(key, v, section);
         }
 
