@@ -236,8 +236,8 @@ namespace ZalvoTo.Libreria
             if (WindowState == FormWindowState.Normal)
             {
                 // Ripristina la posizione
-                int left = Ini.Get("left", Location.X, IniSection);
-                int top = Ini.Get("top", Location.Y, IniSection);
+                int left = Ini.Get(INI.LEFT, Location.X, IniSection);
+                int top = Ini.Get(INI.TOP, Location.Y, IniSection);
                 // A stored value is applied only inside [0, Screen.Width) and [0, Screen.Height).
                 // For example, a stored left of -20 keeps the current Left.
                 if ((left >= 0) && (left < Screen.Width)) this.Left = left;
@@ -258,8 +258,8 @@ namespace ZalvoTo.Libreria
             if (WindowState == FormWindowState.Normal)
             {
                 // Ripristina le dimensioni
-                int width = Ini.Get("width", Size.Width, IniSection);
-                int height = Ini.Get("height", Size.Height, IniSection);
+                int width = Ini.Get(INI.WIDTH, Size.Width, IniSection);
+                int height = Ini.Get(INI.HEIGHT, Size.Height, IniSection);
                 // Width and height must be positive and strictly below the screen size. A stored
                 // width equal to Screen.Width is ignored.
                 if ((width > 0) && (width < Screen.Width)) this.Width = width;
@@ -354,8 +354,8 @@ namespace ZalvoTo.Libreria
             {
                 // Settings live under the form Name in upper case, so forms sharing a Name share
                 // values. Only coordinates inside the screen are saved.
-                if ((this.Left >= 0) && (this.Left < Screen.Width)) Ini.Set("left", this.Left, IniSection);
-                if ((this.Top >= 0) && (this.Top < Screen.Height)) Ini.Set("top", this.Top, IniSection);
+                if ((this.Left >= 0) && (this.Left < Screen.Width)) Ini.Set(INI.LEFT, this.Left, IniSection);
+                if ((this.Top >= 0) && (this.Top < Screen.Height)) Ini.Set(INI.TOP, this.Top, IniSection);
             }
         }
 
@@ -369,8 +369,8 @@ namespace ZalvoTo.Libreria
             if (_size_enabled && WindowState == FormWindowState.Normal)
             {
                 // Runs only in Normal state, so a maximized or minimized size is never stored.
-                Ini.Set("width", this.Width, IniSection);
-                Ini.Set("height", this.Height, IniSection);
+                Ini.Set(INI.WIDTH, this.Width, IniSection);
+                Ini.Set(INI.HEIGHT, this.Height, IniSection);
             }
         }
 
@@ -580,7 +580,7 @@ namespace ZalvoTo.Libreria
         private class INI
         {
             /// <summary>
-            /// These names must match the literal keys passed to Ini.Get and Ini.Set above.
+            /// The keys of the form's place and size in the INI file, under IniSection.
             /// </summary>
             public const string LEFT = "left";
             public const string TOP = "top";
