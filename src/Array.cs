@@ -124,7 +124,7 @@ namespace ZalvoTo.Libreria
             // Example with total 25 and length 10: q = 2 and r = 5, so q becomes 3 and the result
             // is [0,10), [10,20), [20,25). A total of 0 gives an empty array; a length of 0 throws
             // DivideByZeroException.
-            int q = Convert.ToInt(total / length);
+            int q = total / length;
             int r = total % length;
             if (r > 0) q++;
             Interval[] result = new Interval[q];
